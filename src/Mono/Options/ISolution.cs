@@ -1,0 +1,19 @@
+#pragma warning disable 0169,0649
+namespace NationalInstruments.PackageBuilder.Mono.Options
+{
+	/// <summary>
+	/// Callback that receives a key and its value, both typed by the caller.
+	/// </summary>
+	public delegate void OptionAction<TKey, TValue>(TKey key, TValue value);
+
+	/// <summary>
+	/// States whether an option takes no value, may take one, or must take one.
+	/// </summary>
+	public enum OptionValueType
+	{
+		None,
+		Optional,
+		Required
+	}
+}
+#pragma warning restore 0169,0649
