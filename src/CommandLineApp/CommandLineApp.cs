@@ -511,6 +511,7 @@ namespace NationalInstruments.PackageBuilder.CommandLineApp
         // Callback
         public static void ShowVersion()
         {
+            System.Console.WriteLine($"JalleVio {typeof(CommandLineApp).Assembly.GetName().Version}");
         }
 
         private static void GetPluginArguments()
