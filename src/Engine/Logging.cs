@@ -125,6 +125,6 @@ namespace NationalInstruments.PackageBuilder.Engine
             WriteInternal($"{(isError ? "Error" : "Info")} [{operation} {duration}] {message}{details}");
         }
 
-        private void WriteInternal(string text) => _internalLog?.WriteLine($"{DateTime.Now:u} {text}");
+        private void WriteInternal(string text) => _internalLog?.WriteLine($"{DateTime.Now:s} {text}");
     }
 }
