@@ -93,13 +93,17 @@ namespace NationalInstruments.PackageBuilder.Engine
         private bool Deploy(IFeed feed)
         {
             var group = _solutionProvider.Solution.DistributionGroups.FirstOrDefault(g => g.Name == feed.DistributionGroup);
-            var outputDirectory = group == null ? null : FullPath(group.OutputDirectory);
-            var packageFiles = group != null && _fileSystemAccessor.DirectoryExists(outputDirectory)
-                ? _fileSystemAccessor.GetFiles(outputDirectory, "*.pkg") : new string[0];
+            if (group == null)
+            {
+                _logger.Error($"The feed {feed.Name} names the distribution group '{feed.DistributionGroup}', which is not in the solution",
+                              Operation.Deploy, Duration.Start);
+                return false;
+            }
+            var outputDirectory = FullPath(group.OutputDirectory);
+            var packageFiles = _fileSystemAccessor.DirectoryExists(outputDirectory) ? _fileSystemAccessor.GetFiles(outputDirectory, "*.pkg") : new string[0];
             if (packageFiles.Length == 0)
             {
-                _logger.Error(group == null ? $"The feed {feed.Name} names the distribution group '{feed.DistributionGroup}', which is not in the solution"
-                                            : $"The distribution group {group.Name} of feed {feed.Name} has no built packages", Operation.Deploy, Duration.Start);
+                _logger.Error($"The distribution group {group.Name} of feed {feed.Name} has no built packages", Operation.Deploy, Duration.Start);
                 return false;
             }
             _logger.Info($"Deploying {packageFiles.Length} package(s) to feed {feed.Name}", Operation.Deploy, Duration.Start);
