@@ -83,7 +83,7 @@ namespace NationalInstruments.PackageBuilder.Tests
             Shell("chmod +x slow/package-manager");
             PathVariable = Path("slow") + ":" + PathVariable;
             // script gives JalleVio a terminal, where Mono turns Ctrl+C into Console.CancelKeyPress.
-            using (var script = Start("script", "-qfec", $"TERM=xterm mono {Exe} -o=s.pbs -b=packages --save", "/dev/null"))
+            using (var script = Start("script", "-qfec", $"exec env TERM=xterm mono {Exe} -o=s.pbs -b=packages --save", "/dev/null"))
             {
                 while (!script.StandardOutput.ReadLine().Contains("Building package hello")) { }
                 script.StandardInput.Write('\x03');
