@@ -25,7 +25,7 @@ namespace NationalInstruments.PackageBuilder.Engine
         public static bool OrdinalEquals(this string value, string other, bool ignoreCase) =>
             string.Equals(value, other, ignoreCase ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal);
 
-        public static bool Registry(this Exception exception) => exception is SecurityException || exception is UnauthorizedAccessException || exception is IOException;
+        public static bool Registry(this Exception exception) => exception is SecurityException || exception.IO();
 
         public static bool IO(this Exception exception) => exception is IOException || exception is UnauthorizedAccessException;
 
