@@ -136,11 +136,11 @@ namespace NationalInstruments.PackageBuilder.CommandLineApp
                                 if (option.Option.CommandLineInvocationStage == invocationStage)
                                 {
                                     option.Option.Invoke(option);
-                                    // This only leaves the inner loop, so later stages still run
-                                    // after a failed option.
+                                    // A failed option also skips the user initiated tasks and later stages.
                                     if (_exitCode != ExitCode.Success) { break; }
                                 }
                             }
+                            if (_exitCode != ExitCode.Success) { break; }
 
                             // We're done processing CommandLineInvocationStage.RunFirst options, so it's
                             // time to perform user initiated tasks
@@ -237,8 +237,6 @@ namespace NationalInstruments.PackageBuilder.CommandLineApp
             if (taskRan)
             {
                 await buildTask;
-                // The build result below replaces this clean result, so a failed clean followed by
-                // a build reports only the build outcome.
                 _exitCode = buildTask.Result;
             }
             
@@ -265,7 +263,8 @@ namespace NationalInstruments.PackageBuilder.CommandLineApp
             }
 
             await buildTask;
-            _exitCode = buildTask.Result;
+            // A failed clean keeps its exit code, whatever the build returns.
+            if (_exitCode == ExitCode.Success) { _exitCode = buildTask.Result; }
         }
 
         private static void ConsoleOnCancelKeyPress(object sender, ConsoleCancelEventArgs e)
@@ -356,21 +355,22 @@ namespace NationalInstruments.PackageBuilder.CommandLineApp
                 try
                 {
                     var obnenoEditorPath = _fileSystemAccessor.PathCombine(_fileSystemAccessor.GetAssemblyDirectory(), ObnenoEditorExeName);
-                    var solutionsFileExtensionRegkey = Registry.LocalMachine.CreateSubKey(ClassesKeyPath + SolutionFileExtension);
+                    using var solutionsFileExtensionRegkey = Registry.LocalMachine.CreateSubKey(ClassesKeyPath + SolutionFileExtension);
                     solutionsFileExtensionRegkey.SetValue(string.Empty, SolutionFileClass);
                     // Lists the class under OpenWithProgIds, so the editor is offered in the Open
                     // With choices for .pbs files.
-                    solutionsFileExtensionRegkey.CreateSubKey("OpenWithProgIds").SetValue(SolutionFileClass, string.Empty, RegistryValueKind.String);
+                    using var openWithProgIdsRegkey = solutionsFileExtensionRegkey.CreateSubKey("OpenWithProgIds");
+                    openWithProgIdsRegkey.SetValue(SolutionFileClass, string.Empty, RegistryValueKind.String);
 
                     // Note: The first key here must match the string above
-                    var solutionsFileClassRegkey = Registry.LocalMachine.CreateSubKey(ClassesKeyPath + SolutionFileClass);
-                    var solutionsDefaultIconRegkey = solutionsFileClassRegkey.CreateSubKey("DefaultIcon");
+                    using var solutionsFileClassRegkey = Registry.LocalMachine.CreateSubKey(ClassesKeyPath + SolutionFileClass);
+                    using var solutionsDefaultIconRegkey = solutionsFileClassRegkey.CreateSubKey("DefaultIcon");
                     solutionsDefaultIconRegkey.SetValue(string.Empty, obnenoEditorPath);
-                    var solutionsShellRegkey = solutionsFileClassRegkey.CreateSubKey("shell");
+                    using var solutionsShellRegkey = solutionsFileClassRegkey.CreateSubKey("shell");
                     solutionsShellRegkey.SetValue(string.Empty, "Open");
-                    var solutionsOpenRegkeyKey = solutionsShellRegkey.CreateSubKey("open");
+                    using var solutionsOpenRegkeyKey = solutionsShellRegkey.CreateSubKey("open");
                     solutionsOpenRegkeyKey.SetValue(string.Empty, "&Open");
-                    var solutionsOpenCommand = solutionsOpenRegkeyKey.CreateSubKey("command");
+                    using var solutionsOpenCommand = solutionsOpenRegkeyKey.CreateSubKey("command");
                     // %1 is replaced by the shell with the opened file's path. The quotes keep
                     // paths containing spaces intact.
                     solutionsOpenCommand.SetValue(string.Empty, $"\"{obnenoEditorPath}\" -o=\"%1\"");

@@ -65,6 +65,9 @@ namespace NationalInstruments.PackageBuilder.Tests
             Assert.Equal(0, Run("--unregister").ExitCode);
             Assert.Empty(Directory.GetFileSystemEntries(classes));
             Assert.Equal(0, Run("--unregister").ExitCode);
+            Write("registry/LocalMachine/software/classes/.pbs", "not a key");
+            Assert.Equal(4, Run("-o=s.pbs", "-b=packages", "--register").ExitCode);
+            Assert.False(Directory.Exists(Path("out")));
         }
 
         [Fact]
