@@ -448,16 +448,15 @@ namespace NationalInstruments.PackageBuilder.CommandLineApp
                 return;
             }
 
-            var builtpackages = _solutionProvider.Solution.Distributions.OfType<IPackage>();
-            var savepackages = solution.Distributions.OfType<IPackage>();
+            var savePackages = _solutionProvider.Solution.Distributions.OfType<IPackage>();
+            var builtPackages = solution.Distributions.OfType<IPackage>();
             // Pairs items by position and stops at the shorter list, so both lists must keep the
-            // same package order. The lambda parameter names are swapped, so Built holds the
-            // pre-reload package and Save holds the reloaded one.
-            var packagePairs = savepackages.Zip(builtpackages, (built, save) => new { Built = built, Save = save });
+            // same package order.
+            var packagePairs = builtPackages.Zip(savePackages, (built, save) => new { Built = built, Save = save });
 
             // If the version was actually auto-incremented at build time, then we will apply version changes to the save model
             // Otherwise we avoid versions changes to avoid updating line numbers in the serialized file
-            var areAnyPackagesVersionAutoIncremented = savepackages.Any(package => package.AutoIncrementVersion
+            var areAnyPackagesVersionAutoIncremented = builtPackages.Any(package => package.AutoIncrementVersion
                                                                                       != AutoIncrementVersion.None);
 
             foreach (var packagePair in packagePairs)
