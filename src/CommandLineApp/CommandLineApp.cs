@@ -204,7 +204,7 @@ namespace NationalInstruments.PackageBuilder.CommandLineApp
                 }
             }
 
-            var buildTask = (Task<ExitCode>)null;
+            Task<ExitCode> buildTask = null;
             var taskRan = true;
 
             // Only one clean runs, chosen by priority: packages, then feeds, then solution. Extra
