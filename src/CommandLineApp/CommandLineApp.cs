@@ -368,9 +368,9 @@ namespace NationalInstruments.PackageBuilder.CommandLineApp
                     solutionsDefaultIconRegkey.SetValue(string.Empty, obnenoEditorPath);
                     using var solutionsShellRegkey = solutionsFileClassRegkey.CreateSubKey("shell");
                     solutionsShellRegkey.SetValue(string.Empty, "Open");
-                    using var solutionsOpenRegkeyKey = solutionsShellRegkey.CreateSubKey("open");
-                    solutionsOpenRegkeyKey.SetValue(string.Empty, "&Open");
-                    using var solutionsOpenCommand = solutionsOpenRegkeyKey.CreateSubKey("command");
+                    using var solutionsOpenRegkey = solutionsShellRegkey.CreateSubKey("open");
+                    solutionsOpenRegkey.SetValue(string.Empty, "&Open");
+                    using var solutionsOpenCommand = solutionsOpenRegkey.CreateSubKey("command");
                     // %1 is replaced by the shell with the opened file's path. The quotes keep
                     // paths containing spaces intact.
                     solutionsOpenCommand.SetValue(string.Empty, $"\"{obnenoEditorPath}\" -o=\"%1\"");
