@@ -1,4 +1,3 @@
-#pragma warning disable 0169,0649
 namespace NationalInstruments.PackageBuilder.Mono.Options
 {
 	/// <summary>
@@ -16,4 +15,3 @@ namespace NationalInstruments.PackageBuilder.Mono.Options
 		Required
 	}
 }
-#pragma warning restore 0169,0649
