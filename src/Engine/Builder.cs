@@ -34,10 +34,10 @@ namespace NationalInstruments.PackageBuilder.Engine
         }
 
         public Task<ExitCode> BuildDistributionGroupsAsync(IEnumerable<IDistributionGroup> groups, CancellationToken cancellationToken) =>
-            Run(Operation.Build, cancellationToken, groups.SelectMany(group => group.Distributions.Select(package => Step(() => Build(group, package)))));
+            Run(Operation.Build, cancellationToken, groups.SelectMany(group => group.Distributions.Select(package => new Func<bool>(() => Build(group, package)))));
 
         public Task<ExitCode> DeployFeedsAsync(IEnumerable<IFeed> feeds, CancellationToken cancellationToken) =>
-            Run(Operation.Deploy, cancellationToken, feeds.Select(feed => Step(() => Deploy(feed))));
+            Run(Operation.Deploy, cancellationToken, feeds.Select(feed => new Func<bool>(() => Deploy(feed))));
 
         public async Task<ExitCode> BuildSolutionAsync(IEnumerable<IDistributionGroup> groups, IEnumerable<IFeed> feeds, CancellationToken cancellationToken)
         {
@@ -47,10 +47,8 @@ namespace NationalInstruments.PackageBuilder.Engine
 
         public Task<ExitCode> CleanDistributionGroupsAndFeedsAsync(IEnumerable<IDistributionGroup> groups, IEnumerable<IFeed> feeds,
                                                                    CancellationToken cancellationToken) =>
-            Run(Operation.Clean, cancellationToken, groups.Select(group => Step(() => Clean(group)))
-                                                          .Concat(feeds.Select(feed => Step(() => Clean(feed.Path)))));
-
-        private static Func<bool> Step(Func<bool> step) => step;
+            Run(Operation.Clean, cancellationToken, groups.Select(group => new Func<bool>(() => Clean(group)))
+                                                          .Concat(feeds.Select(feed => new Func<bool>(() => Clean(feed.Path)))));
 
         /// <summary>Runs every step, also after one failed, until cancelled. Success only when every step succeeded.</summary>
         private Task<ExitCode> Run(Operation operation, CancellationToken cancellationToken, IEnumerable<Func<bool>> steps)
